@@ -9,6 +9,9 @@ using Il2CppInterop.Runtime;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
+[assembly: MelonInfo(typeof(SearchMod.SearchModMod), "SearchMod", "1.0.0", "SearchMod")]
+[assembly: MelonGame]
+
 namespace SearchMod
 {
     public class SearchModMod : MelonMod
