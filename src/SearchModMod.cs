@@ -319,8 +319,9 @@ namespace SearchMod
             {
                 if (enable)
                 {
-                    // Only the first enable records the game's own flags. Otherwise a repeated
-                    // enable would save the forced true values as the ones to restore.
+                    // Only the first enable since the last restore records the game's own flags.
+                    // Otherwise a repeated enable would save the forced true values as the ones to
+                    // restore.
                     if (!_uiInputSuppressed)
                     {
                         _origIgnoreAllEvents = UICamera.ignoreAllEvents;
@@ -333,11 +334,12 @@ namespace SearchMod
                 else
                 {
                     // Values are restored only if they were recorded, so a disable with no earlier
-                    // enable leaves the game's flags as they are.
+                    // enable leaves the game's flags as they are. The next enable records afresh.
                     if (_uiInputSuppressed)
                     {
                         UICamera.ignoreAllEvents = _origIgnoreAllEvents;
                         UICamera.ignoreControllerInput = _origIgnoreControllerInput;
+                        _uiInputSuppressed = false;
                     }
                 }
             }

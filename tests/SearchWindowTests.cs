@@ -77,6 +77,20 @@ namespace SearchMod.Tests
         }
 
         [Fact]
+        public void ClosingGivesBackWhatTheGameHadAtThatOpening()
+        {
+            Host game = Play.NewGame();
+            game.Step("map open");
+            game.Step("keys LeftControl F");
+            game.Step("keys LeftControl F");
+            UICamera.ignoreAllEvents = true;
+            game.Step("keys LeftControl F");
+            game.Step("keys LeftControl F");
+            Assert.True(UICamera.ignoreAllEvents);
+            Assert.False(UICamera.ignoreControllerInput);
+        }
+
+        [Fact]
         public void TypingFiltersByNamePinyinAndInitials()
         {
             Host game = Play.NewGame();
