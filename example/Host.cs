@@ -117,20 +117,12 @@ namespace SearchModExample
                     return null;
                 case "click" when words.Length >= 2:
                     Vector2 at = CentreOf(words[1], words.Length > 2 ? int.Parse(words[2]) : 1);
-                    Frame(() =>
-                    {
-                        Input.mousePosition = new Vector3(at.x, at.y, 0f);
-                        Input.MouseDown[0] = true;
-                    });
+                    Frame(() => PressAt(at));
                     Frame(() => Input.MouseUp[0] = true);
                     return null;
                 case "drag" when words.Length == 4:
                     Vector2 from = CentreOf(words[1], 1);
-                    Frame(() =>
-                    {
-                        Input.mousePosition = new Vector3(from.x, from.y, 0f);
-                        Input.MouseDown[0] = true;
-                    });
+                    Frame(() => PressAt(from));
                     Frame(() => Input.mousePosition = new Vector3(from.x + Number(words[2]), from.y + Number(words[3]), 0f));
                     Frame(() => Input.MouseUp[0] = true);
                     return null;
@@ -148,6 +140,12 @@ namespace SearchModExample
                 default:
                     return "unknown step: " + line + "\n";
             }
+        }
+
+        private static void PressAt(Vector2 at)
+        {
+            Input.mousePosition = new Vector3(at.x, at.y, 0f);
+            Input.MouseDown[0] = true;
         }
 
         /// <summary>One frame as the engine runs it, with the input that the step sets.</summary>
