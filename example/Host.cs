@@ -68,7 +68,7 @@ namespace SearchModExample
         /// <summary>
         /// Adds an area to the area database; with an icon position it also gets a big-map icon.
         /// </summary>
-        public AreaData AddArea(int id, string name, float x, float y, Vector3? icon = null)
+        public void AddArea(int id, string name, float x, float y, Vector3? icon = null)
         {
             var area = new AreaData { areaID = id, areaName = name, bigMapPos = new BigMapPos { x = x, y = y } };
             Data.areaDataBase.Add(area);
@@ -79,7 +79,6 @@ namespace SearchModExample
                 go.transform.position = icon.Value;
                 BigMap.areaIcons.Add(go);
             }
-            return area;
         }
 
         /// <summary>One area a line: areaID, name, map x, map y and, optionally, icon x, icon y.</summary>
