@@ -151,13 +151,20 @@ namespace SearchModExample
         private void Frame(Action setInput)
         {
             setInput();
+            Event guiEvent = Event.current;
             Time.frameCount++;
             Game.Update();
             BigMap.Update();
-            CameraHolder.OnGUI();
-            UiInput.OnGUI();
+            // As in Unity, each OnGUI is called for a layout pass, then for the frame's event.
+            foreach (Action onGui in new Action[] { CameraHolder.OnGUI, UiInput.OnGUI })
+            {
+                Event.current = new Event();
+                onGui();
+                Event.current = guiEvent;
+                onGui();
+            }
             Input.EndFrame();
-            Event.current = new Event();
+            Event.current = new Event { type = EventType.Repaint };
         }
 
         private static GameObject Canvas => GameObject.Find("SearchMod_Root")?.transform.Find("SearchMod_Canvas")?.gameObject;

@@ -51,6 +51,7 @@ namespace SearchMod
         internal const string InputControlName = "SearchMod_Input";
         private string _imguiBuffer = "";
         private int _lastGuiFrame = -1;
+        private Type _lastGuiHook;
 
         // 拖动状态
         private bool _scrollDragging;
@@ -154,14 +155,14 @@ namespace SearchMod
         {
             if (Instance == null || !Instance._showWindow || !Instance._isInputActive)
                 return;
-            Instance.DrawSearchInputOnGUI();
+            Instance.DrawSearchInputOnGUI(typeof(Il2Cpp.CameraHolder));
         }
 
         public static void UIInputOnGUI_Postfix()
         {
             if (Instance == null || !Instance._showWindow || !Instance._isInputActive)
                 return;
-            Instance.DrawSearchInputOnGUI();
+            Instance.DrawSearchInputOnGUI(typeof(Il2Cpp.UIInputOnGUI));
         }
         
         /// <summary>
@@ -1040,13 +1041,15 @@ namespace SearchMod
         }
 
         // IMGUI 文本框（游戏界面渲染，支持中文输入）
-        private void DrawSearchInputOnGUI()
+        private void DrawSearchInputOnGUI(Type hook)
         {
             if (_inputRect == null) return;
-            // Both OnGUI postfixes route here. Only the first call in a frame draws, so the two
-            // hooks never put two text fields on screen in the same frame.
-            if (Time.frameCount == _lastGuiFrame) return;
+            // Both OnGUI postfixes route here, each called for every GUI event of a frame (layout,
+            // repaint, keys). Only the first hook to call in a frame draws, for all its events, so
+            // the two hooks never put two text fields on screen in the same frame.
+            if (Time.frameCount == _lastGuiFrame && hook != _lastGuiHook) return;
             _lastGuiFrame = Time.frameCount;
+            _lastGuiHook = hook;
 
             // 使用 PixelAdjustRect 把输入框位置换算到 OnGUI 坐标
             var canvas = _inputRect.GetComponentInParent<Canvas>();
