@@ -761,10 +761,10 @@ namespace SearchMod
 
                         // An icon may carry ShowAreaQuickDetail or QuickTravelAreaIconController.
                         // The first is preferred, and a child with neither is skipped.
-                        var sog = go.GetComponent(Il2CppType.Of<ShowAreaQuickDetail>())?.TryCast<ShowAreaQuickDetail>();
-                        if (sog != null && sog.areaData != null)
+                        var quickDetail = go.GetComponent(Il2CppType.Of<ShowAreaQuickDetail>())?.TryCast<ShowAreaQuickDetail>();
+                        if (quickDetail != null && quickDetail.areaData != null)
                         {
-                            result.Add(sog.areaData);
+                            result.Add(quickDetail.areaData);
                             continue;
                         }
                         var qtIco = go.GetComponent(Il2CppType.Of<QuickTravelAreaIconController>())?.TryCast<QuickTravelAreaIconController>();
@@ -791,10 +791,10 @@ namespace SearchMod
                     {
                         GameObject go = icons[i];
                         if (go == null) continue;
-                        var sog = go.GetComponent(Il2CppType.Of<ShowAreaQuickDetail>())?.TryCast<ShowAreaQuickDetail>();
-                        if (sog != null && sog.areaData != null)
+                        var quickDetail = go.GetComponent(Il2CppType.Of<ShowAreaQuickDetail>())?.TryCast<ShowAreaQuickDetail>();
+                        if (quickDetail != null && quickDetail.areaData != null)
                         {
-                            result.Add(sog.areaData);
+                            result.Add(quickDetail.areaData);
                             continue;
                         }
                         var ctrl = go.GetComponent(Il2CppType.Of<QuickTravelAreaIconController>())?.TryCast<QuickTravelAreaIconController>();
