@@ -744,7 +744,7 @@ namespace SearchMod
 
             if (result.Count > 0) return result;
 
-            // 方案 3：从快速旅行界面读取已发现地点
+            // 从快速旅行界面读取已发现地点
             // Pass 1：遍历 transform 子节点（跳过可能已销毁的对象）
             try
             {
