@@ -496,7 +496,7 @@ namespace SearchMod
 
             // compositionString holds uncommitted IME text. It is shown together with a trailing
             // "_" as a cursor, but only while typing is active.
-            string comp = (UnityEngine.Input.compositionString ?? "");
+            string comp = UnityEngine.Input.compositionString ?? "";
 
             if (_isInputActive)
             {
@@ -631,7 +631,7 @@ namespace SearchMod
                         }
                         else if (c != '\n' && c != '\r')
                         {
-                            _searchBuffer += c.ToString();
+                            _searchBuffer += c;
                         }
                     }
                     // Every change is mirrored into _imguiBuffer so the IMGUI field never writes
@@ -959,7 +959,7 @@ namespace SearchMod
 
             return new SearchItem
             {
-                Rect = row.GetComponent<RectTransform>(),
+                Rect = rowRect,
                 BtnTeleportRect = teleportRect,
             };
         }
@@ -1037,7 +1037,7 @@ namespace SearchMod
                 bm.nowScale = appliedScale;
             }
 
-            MelonLogger.Msg("Teleported to " + worldPos.ToString());
+            MelonLogger.Msg("Teleported to " + worldPos);
         }
 
         // IMGUI 文本框（游戏界面渲染，支持中文输入）
