@@ -405,7 +405,7 @@ namespace SearchMod
                 titleRect.anchorMin = new Vector2(0.5f, 1f);
                 titleRect.anchorMax = new Vector2(0.5f, 1f);
                 titleRect.pivot = new Vector2(0.5f, 1f);
-                titleRect.anchoredPosition = new Vector2(0f, 0f);
+                titleRect.anchoredPosition = Vector2.zero;
                 titleRect.sizeDelta = new Vector2(400f, 40f);
 
                 // 输入框背景
@@ -463,7 +463,7 @@ namespace SearchMod
                 _contentRect.anchorMax = Vector2.one;
                 _contentRect.pivot = new Vector2(0.5f, 1f);
                 _contentRect.anchoredPosition = Vector2.zero;
-                _contentRect.sizeDelta = new Vector2(0f, 0f);
+                _contentRect.sizeDelta = Vector2.zero;
             }
             catch (Exception ex)
             {
@@ -923,7 +923,7 @@ namespace SearchMod
             nameTxt.alignment = TextAnchor.MiddleLeft;
             var nameRect = nameTxtObj.GetComponent<RectTransform>();
             nameRect.anchorMin = Vector2.zero;
-            nameRect.anchorMax = new Vector2(1f, 1f);
+            nameRect.anchorMax = Vector2.one;
             nameRect.offsetMin = new Vector2(10f, 0f);
             // The right inset of 120 keeps the label clear of the 64 px button and its 10 px
             // margin.
