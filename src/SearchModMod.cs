@@ -80,26 +80,24 @@ namespace SearchMod
                 if (mUpdate != null)
                     harmony.Patch(mUpdate, 
                         new HarmonyMethod(typeof(SearchModMod).GetMethod("GameController_Update_Prefix")),
-                        new HarmonyMethod(typeof(SearchModMod).GetMethod("GameController_Update_Postfix")), 
-                        null, null, null);
+                        new HarmonyMethod(typeof(SearchModMod).GetMethod("GameController_Update_Postfix")));
 
                 var mGetKeyDown = typeof(Il2Cpp.GlobalData).GetMethod("GetKeyDown", new Type[] { typeof(UnityEngine.KeyCode) });
                 if (mGetKeyDown != null)
-                    harmony.Patch(mGetKeyDown, new HarmonyMethod(typeof(SearchModMod).GetMethod("GlobalData_GetKeyBool_Prefix")), null, null, null, null);
+                    harmony.Patch(mGetKeyDown, new HarmonyMethod(typeof(SearchModMod).GetMethod("GlobalData_GetKeyBool_Prefix")));
 
                 var mGetKey = typeof(Il2Cpp.GlobalData).GetMethod("GetKey", new Type[] { typeof(UnityEngine.KeyCode) });
                 if (mGetKey != null)
-                    harmony.Patch(mGetKey, new HarmonyMethod(typeof(SearchModMod).GetMethod("GlobalData_GetKeyBool_Prefix")), null, null, null, null);
+                    harmony.Patch(mGetKey, new HarmonyMethod(typeof(SearchModMod).GetMethod("GlobalData_GetKeyBool_Prefix")));
 
                 var mGetKeyUp = typeof(Il2Cpp.GlobalData).GetMethod("GetKeyUp", new Type[] { typeof(UnityEngine.KeyCode) });
                 if (mGetKeyUp != null)
-                    harmony.Patch(mGetKeyUp, new HarmonyMethod(typeof(SearchModMod).GetMethod("GlobalData_GetKeyBool_Prefix")), null, null, null, null);
+                    harmony.Patch(mGetKeyUp, new HarmonyMethod(typeof(SearchModMod).GetMethod("GlobalData_GetKeyBool_Prefix")));
                 // 拦截 BigMapController.Update，地图打开时完全禁用大地图控制
                 var mBigMapUpdate = typeof(Il2Cpp.BigMapController).GetMethod("Update");
                 if (mBigMapUpdate != null)
                     harmony.Patch(mBigMapUpdate,
-                        new HarmonyMethod(typeof(SearchModMod).GetMethod("BigMapController_Update_Prefix")),
-                        null, null, null, null);
+                        new HarmonyMethod(typeof(SearchModMod).GetMethod("BigMapController_Update_Prefix")));
 
                 // 拦截 Unity 输入系统，阻止方向键传到游戏（用于人物/地图移动）
                 try
@@ -109,21 +107,21 @@ namespace SearchMod
                     var unityInputType = typeof(UnityEngine.Input);
                     var mInpGetKey = unityInputType.GetMethod("GetKey", new Type[] { typeof(UnityEngine.KeyCode) });
                     if (mInpGetKey != null)
-                        harmony.Patch(mInpGetKey, new HarmonyMethod(typeof(SearchModMod).GetMethod("UnityInput_GetKey_Prefix")), null, null, null, null);
+                        harmony.Patch(mInpGetKey, new HarmonyMethod(typeof(SearchModMod).GetMethod("UnityInput_GetKey_Prefix")));
                     var mInpGetKeyDown = unityInputType.GetMethod("GetKeyDown", new Type[] { typeof(UnityEngine.KeyCode) });
                     if (mInpGetKeyDown != null)
-                        harmony.Patch(mInpGetKeyDown, new HarmonyMethod(typeof(SearchModMod).GetMethod("UnityInput_GetKey_Prefix")), null, null, null, null);
+                        harmony.Patch(mInpGetKeyDown, new HarmonyMethod(typeof(SearchModMod).GetMethod("UnityInput_GetKey_Prefix")));
                     var mInpGetKeyUp = unityInputType.GetMethod("GetKeyUp", new Type[] { typeof(UnityEngine.KeyCode) });
                     if (mInpGetKeyUp != null)
-                        harmony.Patch(mInpGetKeyUp, new HarmonyMethod(typeof(SearchModMod).GetMethod("UnityInput_GetKey_Prefix")), null, null, null, null);
+                        harmony.Patch(mInpGetKeyUp, new HarmonyMethod(typeof(SearchModMod).GetMethod("UnityInput_GetKey_Prefix")));
 
                     // 拦截 GetAxis/GetAxisRaw 阻止游戏移动
                     var mGetAxis = unityInputType.GetMethod("GetAxis", new Type[] { typeof(string) });
                     if (mGetAxis != null)
-                        harmony.Patch(mGetAxis, new HarmonyMethod(typeof(SearchModMod).GetMethod("UnityInput_GetAxis_Prefix")), null, null, null, null);
+                        harmony.Patch(mGetAxis, new HarmonyMethod(typeof(SearchModMod).GetMethod("UnityInput_GetAxis_Prefix")));
                     var mGetAxisRaw = unityInputType.GetMethod("GetAxisRaw", new Type[] { typeof(string) });
                     if (mGetAxisRaw != null)
-                        harmony.Patch(mGetAxisRaw, new HarmonyMethod(typeof(SearchModMod).GetMethod("UnityInput_GetAxis_Prefix")), null, null, null, null);
+                        harmony.Patch(mGetAxisRaw, new HarmonyMethod(typeof(SearchModMod).GetMethod("UnityInput_GetAxis_Prefix")));
                 }
                 catch (Exception ex)
                 {
@@ -134,14 +132,12 @@ namespace SearchMod
                 var mCameraHolderOnGUI = typeof(Il2Cpp.CameraHolder).GetMethod("OnGUI");
                 if (mCameraHolderOnGUI != null)
                     harmony.Patch(mCameraHolderOnGUI, null,
-                        new HarmonyMethod(typeof(SearchModMod).GetMethod("CameraHolder_OnGUI_Postfix")),
-                        null, null, null);
+                        new HarmonyMethod(typeof(SearchModMod).GetMethod("CameraHolder_OnGUI_Postfix")));
 
                 var mUiInputOnGUI = typeof(Il2Cpp.UIInputOnGUI).GetMethod("OnGUI");
                 if (mUiInputOnGUI != null)
                     harmony.Patch(mUiInputOnGUI, null,
-                        new HarmonyMethod(typeof(SearchModMod).GetMethod("UIInputOnGUI_Postfix")),
-                        null, null, null);
+                        new HarmonyMethod(typeof(SearchModMod).GetMethod("UIInputOnGUI_Postfix")));
 
                 MelonLogger.Msg("Search Mod hooks applied.");
             }

@@ -1,5 +1,5 @@
-// Stand-in for HarmonyX's HarmonyLib API in the form SearchMod calls it (a Patch with six
-// arguments). It hands the patching on to Lib.Harmony, so the patches are really applied.
+// Stand-in for HarmonyX's HarmonyLib API in the form SearchMod calls it (a Patch with a prefix
+// and a postfix). It hands the patching on to Lib.Harmony, so the patches are really applied.
 extern alias LibHarmony;
 
 using System.Reflection;
@@ -7,7 +7,7 @@ using Real = LibHarmony::HarmonyLib;
 
 namespace HarmonyLib
 {
-    /// <summary>A patch method: a prefix, postfix, transpiler or finalizer.</summary>
+    /// <summary>A patch method: a prefix or a postfix.</summary>
     public class HarmonyMethod
     {
         public HarmonyMethod(MethodInfo method)
@@ -28,14 +28,9 @@ namespace HarmonyLib
             _harmony = new Real.Harmony(id);
         }
 
-        /// <summary>
-        /// Lib.Harmony has no IL manipulators, so that argument is not handed on; SearchMod
-        /// passes none.
-        /// </summary>
-        public MethodInfo Patch(MethodBase original, HarmonyMethod prefix = null, HarmonyMethod postfix = null,
-            HarmonyMethod transpiler = null, HarmonyMethod finalizer = null, HarmonyMethod ilmanipulator = null)
+        public MethodInfo Patch(MethodBase original, HarmonyMethod prefix = null, HarmonyMethod postfix = null)
         {
-            return _harmony.Patch(original, ToReal(prefix), ToReal(postfix), ToReal(transpiler), ToReal(finalizer));
+            return _harmony.Patch(original, ToReal(prefix), ToReal(postfix));
         }
 
         private static Real.HarmonyMethod ToReal(HarmonyMethod method)
